@@ -15,6 +15,7 @@ namespace ALBELOR.API
         // Shared HttpClient for API requests to reduce overhead of creating a new instance for each request
         private static readonly HttpClient HttpClient = new HttpClient();
         public string BaseUrl { get; }
+        private readonly string? apiKey;
         /// <summary>
         /// A null value makes Newtonsoft use its default settings for both serializing and
         /// deserializing.
@@ -25,10 +26,20 @@ namespace ALBELOR.API
         {
             BaseUrl = baseUrl;
 
-            // The key is added to the headers of the static client, so it applies to requests from
-            // every instance.
+            // The key is kept by this instance and added to each of its requests, as the static
+            // client is shared by every instance.
+            this.apiKey = apiKey;
+        }
+
+        /// <summary>
+        /// Sends a request on the shared client with this instance's API key, if it has one.
+        /// </summary>
+        private Task<HttpResponseMessage> SendAsync(HttpMethod method, string url, HttpContent? content = null)
+        {
+            var request = new HttpRequestMessage(method, url) { Content = content };
             if (apiKey != null)
-                HttpClient.DefaultRequestHeaders.Add(Headers.XApiKey, apiKey);
+                request.Headers.Add(Headers.XApiKey, apiKey);
+            return HttpClient.SendAsync(request);
         }
 
         /// <summary>
@@ -79,7 +90,8 @@ namespace ALBELOR.API
                 // The URL is built inside the try so a failure to build it is logged too. In that
                 // case the log shows an empty URL because url is still null.
                 url = CombineUrl(parameters, BaseUrl, endPoint);
-                response = await HttpClient.GetStringAsync(url);
+                using var httpResponse = await SendAsync(HttpMethod.Get, url);
+                response = await httpResponse.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
             }
             catch (Exception ex)
             {
@@ -118,15 +130,16 @@ namespace ALBELOR.API
                 json = SerializeObject(WrapData(data));
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                var response = await HttpClient.PostAsync(url, content);
+                var response = await SendAsync(HttpMethod.Post, url, content);
                 // The body is returned whatever the HTTP status code is. Only a failure to read it
-                // gives null, and that failure is not logged.
+                // gives null, and that failure is logged.
                 try
                 {
                     return await response.Content.ReadAsStringAsync();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Log.Error(ex, $"error reading API response from {url}");
                     return null;
                 }
             }

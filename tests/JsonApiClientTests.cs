@@ -17,7 +17,7 @@ class TestClient : JsonApiClient
 {
     private readonly int version;
 
-    public TestClient(string baseUrl = "", JsonSerializerSettings? settings = null, int version = 1) : base(baseUrl, "test-key")
+    public TestClient(string baseUrl = "", JsonSerializerSettings? settings = null, int version = 1, string apiKey = "test-key") : base(baseUrl, apiKey)
     {
         JsonSerializerSettings = settings!;
         this.version = version;
@@ -34,7 +34,7 @@ class TestClient : JsonApiClient
     public Task<string?> Put<T>(string endPoint, T data) => PutDataAsync(endPoint, new() { ["id"] = "a 1" }, data);
 }
 
-// One class, so the tests that read standard error never run in parallel.
+// One class, so the tests that read standard output or error never run in parallel.
 public class JsonApiClientTests
 {
     private const string ServerUrl = "http://localhost:5081/";
@@ -67,9 +67,12 @@ public class JsonApiClientTests
     [Fact]
     public async Task PutThenGetGivesTheSavedValue()
     {
+        var output = new StringWriter();
+        Console.SetOut(output);
         var client = new TestClient(ServerUrl);
-        Assert.Equal("{\"Version\":1,\"Data\":{\"ItemCount\":3}}", await client.Put("saved", new Item { ItemCount = 3 }));
+        Assert.Equal("{\"Version\":1,\"Data\":{\"ItemCount\":3}}", await new TestClient(ServerUrl, apiKey: "other-key").Put("saved", new Item { ItemCount = 3 }));
         Assert.Equal(3, (await client.Get("saved"))?.ItemCount);
+        Assert.Contains($"GET /saved/?id=a+1 key: test-key{Environment.NewLine}", output.ToString());
     }
 
     [Fact]
